@@ -1,0 +1,38 @@
+using Unity.Jobs;
+
+public class ComputeCPUNoiseJobsBurst : ComputeCPUNoiseDataJobsBase
+{
+    private ComputeNoiseBurstJob _computeNoiseJob;
+
+    public ComputeCPUNoiseJobsBurst(NoiseDataContainer ndc, bool optimized = true) : base(ndc, optimized) 
+    {
+        OnNoiseUpdate(ndc); 
+    }
+    public ComputeCPUNoiseJobsBurst(NoiseDataContainer ndc, NoiseToMaterial ntm, bool optimized = true) : base(ndc, ntm, optimized) 
+    {
+        OnNoiseUpdate(ndc);
+    }
+
+    public override void OnNoiseUpdate(NoiseDataContainer ndc)
+    {
+        base.OnNoiseUpdate(ndc);
+        _computeNoiseJob = new()
+        {
+            NoiseData = _noiseDataContainer.Data,
+            NoiseFilters = _noiseFiltersNativeArray,
+            NoiseResult = _resultNativeArray,
+            UseUnityNoise = UseUnityNoise,
+        };
+    }
+
+    public override void Compute()
+    {
+        if (ComputeParallel)
+            _jobHandle = _computeNoiseJob.ScheduleParallel(_resultNativeArray.Length, 64, _jobHandle);
+        else
+            _jobHandle = _computeNoiseJob.Schedule(_resultNativeArray.Length, _jobHandle);
+
+        _jobHandle.Complete();
+        _noiseReceiver?.UpdateResultBuffer(_resultNativeArray);
+    }
+}

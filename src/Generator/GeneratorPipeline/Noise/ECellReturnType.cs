@@ -1,0 +1,6 @@
+public enum ECellReturnType
+{
+    Tile,
+    Distance1,
+    Distance2,
+}

@@ -1,0 +1,6 @@
+public enum EComputeMode
+{
+    GPU,
+    CPU_UsingJobsSystem,
+    CPU_CSharp,
+}

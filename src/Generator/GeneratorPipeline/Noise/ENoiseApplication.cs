@@ -1,0 +1,5 @@
+public enum ENoiseApplication
+{
+    Additive,
+    Multiplicative,
+}

@@ -1,0 +1,6 @@
+public enum ENoiseType
+{
+    Perlin,
+    Simplex,
+    Cell
+}

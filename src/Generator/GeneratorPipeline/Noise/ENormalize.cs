@@ -1,0 +1,6 @@
+public enum ENormalize
+{
+    None,
+    MinusOneToOne,
+    ZeroToOne
+}

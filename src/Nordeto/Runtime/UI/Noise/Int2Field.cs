@@ -1,0 +1,128 @@
+using System.Runtime.CompilerServices;
+using Unity.Mathematics;
+using UnityEngine;
+using UnityEngine.UIElements;
+
+[UxmlElement]
+public partial class Int2Field : VisualElement, INotifyValueChanged<int2>
+{
+    public int MinValue = -2147483648;
+    public int MaxValue = 2147483647;
+    
+    public IntegerField X { get; private set; }
+    public IntegerField Y { get; private set; }
+    
+    private int2 _value;
+    private string _name;
+    [UxmlAttribute("Name")]
+    public string Name
+    {
+        get => _name;
+        set
+        {
+            _name = value;
+            var label = this.Q<Label>();
+            if (label != null) label.text = _name;
+        }
+    }
+
+    public int2 value
+    {
+        get => _value;
+        set
+        {
+            if (_value.Equals(value)) return;
+            
+            using var evt = ChangeEvent<int2>.GetPooled(_value, value);
+            evt.target = this;
+            _value = value;
+            UpdateFields();
+            
+            SendEvent(evt);
+        }
+    }
+
+    public Int2Field()
+    {
+        AddToClassList("unity-base-field");
+        AddToClassList("unity-composite-field");
+        AddToClassList("unity-vector3-field");
+        
+        Name = "Int2 Field";
+        
+        var label = new Label(Name);
+        label.AddToClassList("unity-base-field__label");
+        label.AddToClassList("unity-composite-field__label");
+        label.AddToClassList("unity-vector3-field__label");
+        Add(label);
+        
+        var fieldContainer = new VisualElement();
+        fieldContainer.AddToClassList("unity-base-field__input");
+        fieldContainer.AddToClassList("unity-composite-field__input");
+        fieldContainer.AddToClassList("unity-vector3-field__input");
+            
+        X = CreateField("X", 0);
+        Y = CreateField("Y", 1);
+            
+        fieldContainer.Add(X);
+        fieldContainer.Add(Y);
+            
+        Add(fieldContainer);
+    }
+    
+    public Int2Field(string name)
+    {
+        AddToClassList("unity-base-field");
+        AddToClassList("unity-composite-field");
+        AddToClassList("unity-vector3-field");
+        
+        Name = name;
+        
+        var label = new Label(Name);
+        label.AddToClassList("unity-base-field__label");
+        label.AddToClassList("unity-composite-field__label");
+        label.AddToClassList("unity-vector3-field__label");
+        Add(label);
+        
+        var fieldContainer = new VisualElement();
+        fieldContainer.AddToClassList("unity-base-field__input");
+        fieldContainer.AddToClassList("unity-composite-field__input");
+        fieldContainer.AddToClassList("unity-vector3-field__input");
+            
+        X = CreateField("X", 0);
+        Y = CreateField("Y", 1);
+            
+        fieldContainer.Add(X);
+        fieldContainer.Add(Y);
+            
+        Add(fieldContainer);
+    }
+
+    private IntegerField CreateField(string label, int index)
+    {
+        var field = new IntegerField(label, 1000);
+        
+        field.RegisterValueChangedCallback(evt =>
+        {
+            var newValue = _value;
+            var clampedValue = Mathf.Clamp(evt.newValue, MinValue, MaxValue);
+            field.SetValueWithoutNotify(clampedValue);
+            newValue[index] = clampedValue;
+            value = newValue;
+        });
+        
+        return field;
+    }
+
+    private void UpdateFields()
+    {
+        X.SetValueWithoutNotify(_value.x);
+        Y.SetValueWithoutNotify(_value.y);
+    }
+
+    public void SetValueWithoutNotify(int2 newValue)
+    {
+        _value = newValue;
+        UpdateFields();
+    }
+}

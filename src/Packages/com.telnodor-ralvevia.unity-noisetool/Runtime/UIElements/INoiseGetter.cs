@@ -1,0 +1,4 @@
+public interface INoiseGetter
+{
+    void GetNoise(NoiseData noiseData);
+}

@@ -1,0 +1,6 @@
+using Unity.Mathematics;
+
+public interface ISetWithoutNotify
+{
+    public void SetValueWithoutNotify(int4 value);
+}
