@@ -7,6 +7,7 @@ using UnityEngine;
 using static Unity.Mathematics.math;
 using Random = UnityEngine.Random;
 
+namespace NoiseMapGenerator {
 public static class ProcessNoiseData
 {
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -269,4 +270,5 @@ public static class ProcessNoiseData
 
         return result;
     }
+}
 }

@@ -109,7 +109,7 @@ public class UIManager : MonoBehaviour, INoiseGetter
         Noises.Clear();
         
         var fileNames = SaveLoadSystem.GetNoiseDataFileNames();
-        foreach (var fileName in fileNames)
+        foreach (var fileName in fileNames ?? new List<string>())
         {
             var noiseDataContainer = SaveLoadSystem.LoadNoiseData(fileName);
             if (noiseDataContainer != null)
