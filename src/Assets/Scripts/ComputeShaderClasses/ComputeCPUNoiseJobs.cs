@@ -27,6 +27,7 @@ public class ComputeCPUNoiseJobs : ComputeCPUNoiseDataJobsBase
 
     public override void Compute()
     {
+        _computeNoiseJob.UseUnityNoise = UseUnityNoise;
         if (ComputeParallel)
             _jobHandle = _computeNoiseJob.ScheduleParallel(_resultNativeArray.Length, 64, _jobHandle);
         else

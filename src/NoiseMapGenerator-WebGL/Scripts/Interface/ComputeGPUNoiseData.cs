@@ -78,6 +78,7 @@ public class ComputeGPUNoiseData : ComputeGPUNoiseBase
         #region Results ComputeBuffer
 
         bool resultsUpdated = UpdateResultsArray(ndc);
+        _noiseDataContainer = ndc;
         if (ResultsBuffer == null || resultsUpdated || dimensionsChanged)
             UpdateResultsBuffer();
 

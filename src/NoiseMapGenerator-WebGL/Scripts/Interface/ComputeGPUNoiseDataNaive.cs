@@ -64,6 +64,7 @@ public class ComputeGPUNoiseDataNaive : ComputeGPUNoiseBase
         #region Results ComputeBuffer
 
         bool resultsUpdated = UpdateResultsArray(ndc);
+        _noiseDataContainer = ndc;
         if (ResultsBuffer == null || resultsUpdated)
             UpdateResultsBuffer();
 
