@@ -32,6 +32,24 @@ public static class Play
         foreach (var command in commands) Scene.Run(command);
     }
 
+    /// <summary>A new Default noise in the editor, picked from the loader as a user would.</summary>
+    public static NoiseData FreshNoise()
+    {
+        if (!UI.LeftPanel.Contains(UI.CurrentNoiseData)) Run("click Noise Editor");
+        Run("click Load", "click Default");
+        return UI.CurrentNoiseData;
+    }
+
+    public static Material PreviewMaterial => Resources.Load<CustomRenderTexture>("Materials/NoisePreview").material;
+
+    public static T[] Buffer<T>(Material material, string name)
+    {
+        var buffer = material.GetBuffer(name);
+        var data = new T[buffer.count];
+        buffer.GetData(data);
+        return data;
+    }
+
     public static T Find<T>(string caption, int n = 1) where T : VisualElement =>
         PanelRenderer.InScreenOrder(Scene.Document.rootVisualElement).OfType<T>()
             .Where(e => PanelRenderer.Caption(e) == caption).ElementAt(n - 1);

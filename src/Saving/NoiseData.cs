@@ -142,7 +142,7 @@ public partial class NoiseData : VisualElement, IToggleablePanel
         
         if (_isDirty || previewOnly) return;
         _isDirty = true;
-        _title.text = NoiseName + "*";
+        _title.text = "Noise Data: " + NoiseName + "*";
     }
     
     private void BuildUI()
