@@ -148,6 +148,7 @@ public class EditorTests
     [Fact]
     public void APreviewShowsInTheRightPanelAndStaysShownForAnotherNoise()
     {
+        if (Play.UI.RightPanel.Contains(Play.UI.BenchmarkUI)) Play.Run("click Benchmark");
         var noise = Play.FreshNoise();
         Play.Run("click Preview");
         Assert.True(Play.UI.RightPanel.Contains(noise.NoisePreview));

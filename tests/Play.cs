@@ -40,6 +40,15 @@ public static class Play
         return UI.CurrentNoiseData;
     }
 
+    /// <summary>The benchmark panel, freshly shown for a new Default noise.</summary>
+    public static BenchmarkUI ShowBenchmark()
+    {
+        if (UI.RightPanel.Contains(UI.BenchmarkUI)) Run("click Benchmark");
+        FreshNoise();
+        Run("click Benchmark");
+        return UI.BenchmarkUI;
+    }
+
     public static Material PreviewMaterial => Resources.Load<CustomRenderTexture>("Materials/NoisePreview").material;
 
     public static T[] Buffer<T>(Material material, string name)

@@ -109,8 +109,8 @@ public partial class BenchmarkUI : VisualElement, INoiseGetter, IToggleablePanel
           break;
         case EComputeMode.CPU_UsingJobsSystem:
           _noiseComputer = _optimizedToggle.value
-            ? new ComputeCPUNoiseJobsBurst(noiseData, _optimizedToggle.value) { ComputeParallel = _multiThreadedToggle.value }
-            : new ComputeCPUNoiseJobs(noiseData, _optimizedToggle.value) { ComputeParallel = _multiThreadedToggle.value };
+            ? new ComputeCPUNoiseJobsBurst(noiseData, _optimizedToggle.value) { ComputeParallel = _multiThreadedToggle.value, UseUnityNoise = _unityNoiseToggle.value }
+            : new ComputeCPUNoiseJobs(noiseData, _optimizedToggle.value) { ComputeParallel = _multiThreadedToggle.value, UseUnityNoise = _unityNoiseToggle.value };
           break;
         case EComputeMode.GPU:
           _noiseComputer = _optimizedToggle.value
@@ -474,7 +474,7 @@ public partial class BenchmarkUI : VisualElement, INoiseGetter, IToggleablePanel
 
   public string GetBenchmarkName()
   {
-    string withMesh = _optimizedToggle.value ? "_" + _optimizedToggle.label : "";
+    string withMesh = (_withMeshUpdate.value ? "_with_mesh" : "") + (_optimizedToggle.value ? "_" + _optimizedToggle.label : "");
     string withReturn = _withReturnResult ? "_with_return" : "";
     string multiThreaded = _multiThreadedToggle.value && ComputeMode != EComputeMode.CPU_CSharp ? "_multi_threaded" : "";
     string unityNoise = _unityNoiseToggle.value && ComputeMode != EComputeMode.CPU_CSharp ? "_unity_noise" : "";
