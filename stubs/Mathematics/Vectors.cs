@@ -11,10 +11,7 @@ namespace Unity.Mathematics
 
         public static float2 operator +(float2 a, float2 b) => new(a.x + b.x, a.y + b.y);
         public static float2 operator -(float2 a, float2 b) => new(a.x - b.x, a.y - b.y);
-        public static float2 operator *(float2 a, float2 b) => new(a.x * b.x, a.y * b.y);
         public static float2 operator /(float2 a, float2 b) => new(a.x / b.x, a.y / b.y);
-        public static float2 operator +(float2 a, float b) => new(a.x + b, a.y + b);
-        public static float2 operator -(float2 a, float b) => new(a.x - b, a.y - b);
         public static float2 operator *(float2 a, float b) => new(a.x * b, a.y * b);
         public static float2 operator *(float a, float2 b) => b * a;
         public static implicit operator Vector2(float2 v) => new(v.x, v.y);
@@ -31,7 +28,6 @@ namespace Unity.Mathematics
 
         public static float3 operator +(float3 a, float3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
         public static float3 operator -(float3 a, float3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static float3 operator *(float3 a, float3 b) => new(a.x * b.x, a.y * b.y, a.z * b.z);
         public static float3 operator /(float3 a, float3 b) => new(a.x / b.x, a.y / b.y, a.z / b.z);
         public static float3 operator +(float3 a, float b) => new(a.x + b, a.y + b, a.z + b);
         public static float3 operator -(float3 a, float b) => new(a.x - b, a.y - b, a.z - b);

@@ -36,8 +36,9 @@ public static class Lygia
         {
             int3 cell = new int3((int)MathF.Floor(p.x) + x, (int)MathF.Floor(p.y) + y, (int)MathF.Floor(p.z) + z);
             uint h = hash((uint)cell.x * 73856093u ^ (uint)cell.y * 19349663u ^ (uint)cell.z * 83492791u);
-            float3 point = new float3(cell.x, cell.y, depth == 0 ? p.z - 0.5f : cell.z) + 0.5f
-                + (new float3(unit(hash(h + 1)), unit(hash(h + 2)), depth == 0 ? 0.5f : unit(hash(h + 3))) - 0.5f) * jitter;
+            float3 point = new float3(cell.x, cell.y, cell.z) + 0.5f
+                + (new float3(unit(hash(h + 1)), unit(hash(h + 2)), unit(hash(h + 3))) - 0.5f) * jitter;
+            if (depth == 0) point.z = p.z; // in 2D, the points lie in the plane
             float3 d = point - p;
             float distance = MathF.Sqrt(d.x * d.x + d.y * d.y + d.z * d.z);
             if (distance < result.x) result = new float3(distance, result.x, unit(h));
