@@ -1,5 +1,5 @@
-// Stand-in for Unity.Collections, Unity.Jobs and Unity.Burst: a NativeArray over a managed array,
-// jobs that run when they are scheduled (in turn, or over the thread pool), and Burst's attribute.
+// Stand-in for the Unity engine's Unity.Collections, Unity.Jobs and Unity.Burst: a NativeArray over a
+// managed array, jobs that run when they are scheduled (in turn, or over the thread pool), and Burst's attribute.
 using System;
 using System.Threading.Tasks;
 

@@ -51,6 +51,10 @@ public class EditorTests
         Assert.Contains("Label \"▶ Filter #2\"", Play.Screen);
         Play.Run("click ▶ Filter #2");
         Assert.Equal(DisplayStyle.Flex, second.style.display.value);
+
+        Play.Run("click Add -- 0", "click Add -- 1", "set Seed = 4 @4", "set Seed = 5 @5", "set Enabled = false @3");
+        Assert.Equal(new uint[] { 5 }, Play.Buffer<NoiseFilterS>(Play.PreviewMaterial, "_dwFilterBuffer").Select(f => f.Seed));
+        Assert.Equal(1u, Play.Buffer<NoiseDataS>(Play.PreviewMaterial, "_noiseDataBuffer").Single().DWFiltersCount);
     }
 
     [Fact]

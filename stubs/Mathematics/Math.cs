@@ -1,4 +1,4 @@
-// Stand-in for Unity.Mathematics' math: the functions that the scripts call.
+// Stand-in for the Unity engine's Unity.Mathematics math: the functions that the scripts call.
 using System;
 
 namespace Unity.Mathematics

@@ -1,5 +1,5 @@
-// Stand-in for Unity.Mathematics' noise: classic Perlin (gradient) noise, simplex noise and cellular
-// noise, computed here in n dimensions from a hash of the integer lattice.
+// Stand-in for the Unity engine's Unity.Mathematics noise: classic Perlin (gradient) noise, simplex noise
+// and cellular noise, computed here in n dimensions from a hash of the integer lattice.
 using System;
 
 namespace Unity.Mathematics
@@ -75,6 +75,7 @@ namespace Unity.Mathematics
             return Math.Clamp(sum * SimplexScale[n], -1, 1);
         }
 
+        // Brings the sum to about [-1,1] for 2, 3 and 4 dimensions (measured over many points).
         private static readonly float[] SimplexScale = { 0, 0, 98, 108, 108 };
 
         private static float2 Cellular(ReadOnlySpan<float> p)

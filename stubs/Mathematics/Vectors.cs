@@ -1,4 +1,4 @@
-// Stand-in for Unity.Mathematics: the vector types, with the operators, swizzles and
+// Stand-in for the Unity engine's Unity.Mathematics: the vector types, with the operators, swizzles and
 // conversions that the scripts use.
 using UnityEngine;
 

@@ -1,4 +1,5 @@
-// Stand-in for Unity's UI Toolkit controls that the scripts build: text, buttons, containers and fields.
+// Stand-in for the Unity engine's UI Toolkit controls that the scripts build: text, buttons, containers
+// and fields.
 // A field sends a ChangeEvent when its value changes; SetValueWithoutNotify sends none.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for the renderer's part of UI Toolkit: the screen is printed as text, one element a line,
+// Stand-in for the Unity engine's renderer, for UI Toolkit: the screen is printed as text, one element a line,
 // in screen order, with its type, its text or label and its value; hidden and disabled ones are marked.
 using System.Collections.Generic;
 using System.Globalization;

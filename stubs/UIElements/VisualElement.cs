@@ -1,4 +1,5 @@
-// Stand-in for Unity's UI Toolkit (UnityEngine.UIElements): the element tree, inline styles and events.
+// Stand-in for the Unity engine's UI Toolkit (UnityEngine.UIElements): the element tree, inline styles
+// and events.
 // No panel draws it here; PanelRenderer prints it as text.
 using System;
 using System.Collections.Generic;
