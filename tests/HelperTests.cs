@@ -32,8 +32,7 @@ public class HelperTests
         public int Kept => _kept + _left;
     }
 
-    private static T Field<T>(VisualElement root, string caption, int n = 1) where T : VisualElement =>
-        PanelRenderer.InScreenOrder(root).OfType<T>().Where(e => PanelRenderer.Caption(e) == caption).ElementAt(n - 1);
+    private static T Field<T>(VisualElement root, string caption, int n = 1) where T : VisualElement => Play.Find<T>(caption, n, root);
 
     private static void Click(VisualElement root, string text, int n = 1) =>
         Field<Button>(root, text, n).SendEvent(ClickEvent.GetPooled());

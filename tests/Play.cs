@@ -59,8 +59,9 @@ public static class Play
         return data;
     }
 
-    public static T Find<T>(string caption, int n = 1) where T : VisualElement =>
-        PanelRenderer.InScreenOrder(Scene.Document.rootVisualElement).OfType<T>()
+    /// <summary>The n-th element of this type with this text or label, on screen or under another root.</summary>
+    public static T Find<T>(string caption, int n = 1, VisualElement root = null) where T : VisualElement =>
+        PanelRenderer.InScreenOrder(root ?? Scene.Document.rootVisualElement).OfType<T>()
             .Where(e => PanelRenderer.Caption(e) == caption).ElementAt(n - 1);
 
     /// <summary>A fresh start of the example program on this data folder, fed these commands; what it printed.</summary>
