@@ -126,11 +126,11 @@ public class BenchmarkTests
         var benchmark = Play.ShowBenchmark();
         Play.Run("set Compute mode = GPU");
         var names = new System.Collections.Generic.List<string>();
-        typeof(BenchmarkUI).GetField("_currentBenchSetting", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(benchmark, -1);
+        var setting = typeof(BenchmarkUI).GetField("_currentBenchSetting", BindingFlags.Instance | BindingFlags.NonPublic);
         do
         {
+            setting.SetValue(benchmark, -1);
             while ((bool)Private("ComputeSettingsSwitcher")) names.Add(benchmark.GetBenchmarkName());
-            typeof(BenchmarkUI).GetField("_currentBenchSetting", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(benchmark, -1);
         } while ((bool)Private("ComputeModeSwitcher"));
 
         Assert.Equal(32 + 32 + 8, names.Count);

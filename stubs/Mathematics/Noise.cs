@@ -22,7 +22,13 @@ namespace Unity.Mathematics
         {
             int n = p.Length;
             Span<int> cell = stackalloc int[n], corner = stackalloc int[n];
-            Span<float> offset = stackalloc float[n];
+            Span<float> frac = stackalloc float[n], fade = stackalloc float[n], offset = stackalloc float[n];
+            for (int i = 0; i < n; i++)
+            {
+                float floor = MathF.Floor(p[i]), t = frac[i] = p[i] - floor;
+                cell[i] = (int)floor;
+                fade[i] = t * t * t * (t * (t * 6 - 15) + 10);
+            }
             float sum = 0;
             for (int mask = 0; mask < 1 << n; mask++)
             {
@@ -30,11 +36,9 @@ namespace Unity.Mathematics
                 for (int i = 0; i < n; i++)
                 {
                     int bit = (mask >> i) & 1;
-                    float floor = MathF.Floor(p[i]), t = p[i] - floor;
-                    corner[i] = (int)floor + bit;
-                    offset[i] = t - bit;
-                    float fade = t * t * t * (t * (t * 6 - 15) + 10);
-                    weight *= bit == 1 ? fade : 1 - fade;
+                    corner[i] = cell[i] + bit;
+                    offset[i] = frac[i] - bit;
+                    weight *= bit == 1 ? fade[i] : 1 - fade[i];
                 }
                 sum += weight * Gradient(corner, offset);
             }
@@ -81,11 +85,12 @@ namespace Unity.Mathematics
         private static float2 Cellular(ReadOnlySpan<float> p)
         {
             int n = p.Length;
-            Span<int> corner = stackalloc int[n];
+            Span<int> cell = stackalloc int[n], corner = stackalloc int[n];
+            for (int i = 0; i < n; i++) cell[i] = (int)MathF.Floor(p[i]);
             float f1 = float.MaxValue, f2 = float.MaxValue;
             for (int k = 0, cells = (int)MathF.Pow(3, n); k < cells; k++)
             {
-                for (int i = 0, m = k; i < n; i++, m /= 3) corner[i] = (int)MathF.Floor(p[i]) + m % 3 - 1;
+                for (int i = 0, m = k; i < n; i++, m /= 3) corner[i] = cell[i] + m % 3 - 1;
                 uint h = Hash(corner);
                 float distance = 0;
                 for (int i = 0; i < n; i++)
