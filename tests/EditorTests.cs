@@ -109,6 +109,16 @@ public class EditorTests
     }
 
     [Fact]
+    public void RaisingTheDimensionsKeepsTheResolutionWithinTheNewMaximum()
+    {
+        var noise = Play.FreshNoise();
+        Play.Run("set Dimensions = 1", "set Resolution = 100000", "set Dimensions = 3");
+
+        Assert.Equal(new int4(321, 128, 128, 1), noise.Resolution);
+        Assert.Contains("Int3Field \"Resolution\" = (321, 128, 128)", Play.Screen);
+    }
+
+    [Fact]
     public void SaveWritesTheSettingsAsJsonUnderANameAndClearsTheStar()
     {
         Play.FreshNoise();

@@ -26,6 +26,8 @@ public class HelperTests
         public bool On;
         public Kind Kind;
         public List<Item> Items = new List<Item> { new Item { Name = "a" }, new Item { Name = "b" } };
+        public Item[] Parts = { new Item { Name = "p" } };
+        public List<int2> Corners = new List<int2> { new int2(1, 2) };
         public double Unsupported;
         [SerializeField] private int _kept = 7;
         private int _left = 1;
@@ -79,6 +81,11 @@ public class HelperTests
         Assert.Equal(new[] { a, b }, sample.Items);
         Field<TextField>(root, "Name", 2).value = "c";
         Assert.Equal("c", b.Name);
+
+        Click(root, "Add Parts -- 1"); // an array grows by a copy
+        Assert.Equal(2, sample.Parts.Length);
+        Field<IntegerField>(root, "x").value = 7; // a struct item is written back
+        Assert.Equal(new int2(7, 2), sample.Corners[0]);
     }
 
     [Fact]

@@ -41,6 +41,7 @@ public class NoiseComputationTests
         Assert.All(map, v => Assert.InRange(v, 0f, 1f));
         Assert.Equal(map, Compute(noise, ndc => new ComputeCPUNoiseData(ndc) { ComputeParallel = true }));
         Assert.Equal(map, Compute(noise, ndc => new ComputeCPUNoiseDataBurst(ndc) { ComputeParallel = true }));
+        Assert.Equal(map, Compute(noise, ndc => { var again = new ComputeCPUNoiseData(ndc); again.OnNoiseUpdate(ndc); return again; }));
     }
 
     [Fact]
@@ -51,6 +52,7 @@ public class NoiseComputationTests
         float[] map = Compute(noise);
 
         Assert.Equal(map, Compute(noise, ndc => new ComputeCPUNoiseJobs(ndc) { UseUnityNoise = false }));
+        Assert.Equal(map, Compute(noise, ndc => { var again = new ComputeCPUNoiseJobs(ndc) { UseUnityNoise = false }; again.OnNoiseUpdate(ndc); return again; }));
         Assert.Equal(map, Compute(noise, ndc => new ComputeCPUNoiseJobsBurst(ndc) { UseUnityNoise = false, ComputeParallel = true }));
         Assert.Equal(Compute(noise, true), Compute(noise, ndc => new ComputeCPUNoiseJobs(ndc) { UseUnityNoise = true, ComputeParallel = true }));
     }

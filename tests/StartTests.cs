@@ -1,3 +1,4 @@
+using UnityEngine;
 using Xunit;
 
 public class StartTests
@@ -12,5 +13,10 @@ public class StartTests
         Assert.Contains("Button \"Noise Editor\"", screen);
         Assert.Contains("Button \"Benchmark\"", screen);
         Assert.Empty(Play.UI.Noises);
+
+        PlayerLoop.Quit(); // play stops and the scene starts again
+        Scene.Load();
+        Assert.Contains("Button \"Noise Editor\"", Play.Screen);
+        Assert.NotNull(Play.UI.BenchmarkUI);
     }
 }

@@ -140,7 +140,7 @@ public partial class NoiseData : VisualElement, IToggleablePanel
 
         NoisePreview.OnNoiseUpdate(ndc);
         
-        if (_isDirty || previewOnly) return;
+        if (previewOnly) return;
         _isDirty = true;
         _title.text = "Noise Data: " + NoiseName + "*";
     }
@@ -172,8 +172,7 @@ public partial class NoiseData : VisualElement, IToggleablePanel
         _dimensionsField.RegisterValueChangedCallback(evt =>
         {
             _dimensions    = evt.newValue;
-            OnUpdateDimensions();
-            MarkDirty();
+            Resolution     = _resolution;
         });
         _basicFoldout.Add(_dimensionsField);
         

@@ -81,12 +81,13 @@ namespace UnityEngine.UIElements
         public void RegisterCallback<TEventType>(EventCallback<TEventType> callback) where TEventType : EventBase =>
             _callbacks.Add(evt => { if (evt is TEventType typed) callback(typed); });
 
-        // A disabled element, or one under a disabled parent, takes no click.
+        // A disabled element, or one under a disabled parent, takes no click. A change goes on up to the parents.
         public void SendEvent(EventBase evt)
         {
             if (evt is ClickEvent && !enabledInHierarchy) return;
             evt.target ??= this;
             foreach (var callback in _callbacks.ToList()) callback(evt);
+            if (evt.Bubbles) parent?.SendEvent(evt);
         }
     }
 
@@ -101,6 +102,7 @@ namespace UnityEngine.UIElements
     public abstract class EventBase : IDisposable
     {
         public VisualElement target { get; set; }
+        internal virtual bool Bubbles => false;
         public void Dispose() { }
     }
 
@@ -112,6 +114,7 @@ namespace UnityEngine.UIElements
     public class ChangeEvent<T> : EventBase<ChangeEvent<T>>
     {
         public T newValue { get; private set; }
+        internal override bool Bubbles => true;
 
         public static ChangeEvent<T> GetPooled(T previousValue, T newValue)
         {

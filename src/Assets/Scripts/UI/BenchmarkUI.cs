@@ -290,8 +290,8 @@ public partial class BenchmarkUI : VisualElement, INoiseGetter, IToggleablePanel
   {
     if (_benchmarkIsRunning)
     {
-      EndBenchmark();
       _computeOnce = true;
+      EndBenchmark();
     }
     else
     {
@@ -499,5 +499,6 @@ public partial class BenchmarkUI : VisualElement, INoiseGetter, IToggleablePanel
   {
     _noiseComputer.Dispose();
     _noiseToMat?.OnDestroy();
+    if (Instance == this) Instance = null;
   }
 }

@@ -202,8 +202,10 @@ public static class DynamicUIBuilder
         parent.Add(foldout);
 
         VisualElement listContainer = new VisualElement();
+        Button btn = null;
         void RefreshList()
         {
+            if (btn != null) btn.text = $"Add {fieldName} -- {list.Count}";
             listContainer.Clear();
             for (int i = 0; i < list.Count; i++)
             {
@@ -214,11 +216,18 @@ public static class DynamicUIBuilder
 
         RefreshList();
 
-        var btn = new Button(() =>
+        btn = new Button(() =>
             {
-                var itemType = field.FieldType.GetGenericArguments()[0];
+                var itemType = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType.GetGenericArguments()[0];
                 var newItem = Activator.CreateInstance(itemType);
-                list.Add(newItem);
+                if (field.FieldType.IsArray) // an array can't grow: a copy one longer takes its place
+                {
+                    var grown = Array.CreateInstance(itemType, list.Count + 1);
+                    list.CopyTo(grown, 0);
+                    grown.SetValue(newItem, list.Count);
+                    field.SetValue(target, list = grown);
+                }
+                else list.Add(newItem);
                 RefreshList();
             })
             { text = $"Add {fieldName} -- {list.Count}" };
@@ -275,7 +284,16 @@ public static class DynamicUIBuilder
 
         foldout.Add(header);
 
-        foldout.BuildObjectUI(list[index]);
+        var item = list[index];
+        foldout.BuildObjectUI(item);
+        // A struct item is edited as a boxed copy: each change in its editor is written back to the list.
+        if (item is ValueType)
+        {
+            void WriteBack<T>() => foldout.RegisterCallback<ChangeEvent<T>>(_ => list[index] = item);
+            WriteBack<string>(); WriteBack<int>(); WriteBack<float>(); WriteBack<bool>(); WriteBack<Enum>();
+            WriteBack<Unity.Mathematics.int2>(); WriteBack<Unity.Mathematics.int3>(); WriteBack<Unity.Mathematics.int4>();
+            WriteBack<Vector2>(); WriteBack<Vector3>(); WriteBack<Vector4>();
+        }
 
         return foldout;
     }

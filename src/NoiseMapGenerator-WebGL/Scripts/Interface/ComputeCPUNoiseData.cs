@@ -41,6 +41,7 @@ public class ComputeCPUNoiseData : ComputeNoiseBase
 
     public override void OnNoiseUpdate(NoiseDataContainer ndc)
     {
+        ndc = new NoiseDataContainer { Data = ndc.Data, NoiseFilters = ndc.NoiseFilters, DWFilters = ndc.DWFilters };
         ndc.Data.Scale *= new float4(ndc.Data.Resolution, 1);
 
         UpdateResultsArray(ndc);

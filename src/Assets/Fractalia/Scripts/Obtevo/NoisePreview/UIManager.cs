@@ -92,6 +92,7 @@ public class UIManager : MonoBehaviour, INoiseGetter
         }
         
         BenchmarkUI?.OnDestroy();
+        MainButtons?.OnDestroy();
         
         if (Instance == this)
         {

@@ -69,4 +69,9 @@ public partial class MainButtons : VisualElement
         button.AddToClassList("button-big");
         return button;
     }
+
+    public void OnDestroy()
+    {
+        if (_instance == this) _instance = null;
+    }
 }
