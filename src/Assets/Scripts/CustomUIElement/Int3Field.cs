@@ -6,8 +6,8 @@ using UnityEngine.UIElements;
 [UxmlElement]
 public partial class Int3Field : VisualElement, INotifyValueChanged<int3>
 {
-    public int MinValue = -2147483648;
-    public int MaxValue = 2147483647;
+    public int MinValue = int.MinValue;
+    public int MaxValue = int.MaxValue;
     
     public IntegerField X { get; private set; }
     public IntegerField Y { get; private set; }
