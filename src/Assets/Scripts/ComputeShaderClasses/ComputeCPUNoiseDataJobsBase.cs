@@ -25,7 +25,7 @@ public abstract class ComputeCPUNoiseDataJobsBase : ComputeNoiseBase
     public override void OnNoiseUpdate(NoiseDataContainer ndc) 
     {
         ndc = new NoiseDataContainer { Data = ndc.Data, NoiseFilters = ndc.NoiseFilters, DWFilters = ndc.DWFilters };
-        ndc.Data.Scale *= new float4((float3)ndc.Data.Resolution, 1);
+        ndc.Data.Scale *= new float4(ndc.Data.Resolution, 1);
 
         if (!_jobHandle.IsCompleted)
             _jobHandle.Complete();

@@ -371,7 +371,7 @@ public partial class NoiseData : VisualElement, IToggleablePanel
                 field.RegisterValueChangedCallback(evt =>
                 {
                     var val = initialValue;
-                    val.xy = (float2)evt.newValue;
+                    val.xy = evt.newValue;
                     onValueChanged(val);
                 }); 
                 return field;

@@ -56,7 +56,7 @@ public partial class NoisePreview : VisualElement, IToggleablePanel
     public void OnNoiseUpdate(NoiseDataContainer ndc)
     {    
         var data = ndc.Data;
-        data.Scale *= new float4((float3)data.Resolution, 1);
+        data.Scale *= new float4(data.Resolution, 1);
 
         Dispose();
         

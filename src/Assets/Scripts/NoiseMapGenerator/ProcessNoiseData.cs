@@ -53,22 +53,22 @@ public static class ProcessNoiseData
                 {
                     case 1:
                         n = ProcessNoiseFilter.processNoiseFilter(noise_pos.x, noiseFilter,
-                            nd.Offset.x + Lygia.random((float) nd.Seed) * 100, useUnityNoise);
+                            nd.Offset.x + Lygia.random(nd.Seed) * 100, useUnityNoise);
                         break;
 
                     case 2:
                         n = ProcessNoiseFilter.processNoiseFilter(noise_pos.xy, noiseFilter,
-                            nd.Offset.xy + Lygia.random2((float) nd.Seed) * 100, useUnityNoise);
+                            nd.Offset.xy + Lygia.random2(nd.Seed) * 100, useUnityNoise);
                         break;
 
                     case 3:
                         n = ProcessNoiseFilter.processNoiseFilter(noise_pos, noiseFilter,
-                            nd.Offset.xyz + Lygia.random3((float) nd.Seed) * 100, useUnityNoise);
+                            nd.Offset.xyz + Lygia.random3(nd.Seed) * 100, useUnityNoise);
                         break;
 
                     case 4:
                         n = ProcessNoiseFilter.processNoiseFilter(new float4(noise_pos, 0), noiseFilter,
-                            nd.Offset + Lygia.random4((float) nd.Seed) * 100, useUnityNoise);
+                            nd.Offset + Lygia.random4(nd.Seed) * 100, useUnityNoise);
                         break;
 
                     default:
@@ -100,22 +100,22 @@ public static class ProcessNoiseData
             {
                 case 1:
                     n = ProcessNoiseFilter.processNoiseFilter(noise_pos.x, noiseFilter,
-                        nd.Offset.x + Lygia.random((float) nd.Seed) * 100, useUnityNoise);
+                        nd.Offset.x + Lygia.random(nd.Seed) * 100, useUnityNoise);
                     break;
 
                 case 2:
                     n = ProcessNoiseFilter.processNoiseFilter(noise_pos.xy, noiseFilter,
-                        nd.Offset.xy + Lygia.random2((float) nd.Seed) * 100, useUnityNoise);
+                        nd.Offset.xy + Lygia.random2(nd.Seed) * 100, useUnityNoise);
                     break;
 
                 case 3:
                     n = ProcessNoiseFilter.processNoiseFilter(noise_pos, noiseFilter,
-                        nd.Offset.xyz + Lygia.random3((float) nd.Seed) * 100, useUnityNoise);
+                        nd.Offset.xyz + Lygia.random3(nd.Seed) * 100, useUnityNoise);
                     break;
 
                 case 4:
                     n = ProcessNoiseFilter.processNoiseFilter(new float4(noise_pos, 0), noiseFilter,
-                        nd.Offset + Lygia.random4((float) nd.Seed) * 100, useUnityNoise);
+                        nd.Offset + Lygia.random4(nd.Seed) * 100, useUnityNoise);
                     break;
 
                 default:
@@ -172,22 +172,22 @@ public static class ProcessNoiseData
                 {
                     case 1:
                         n = ProcessNoiseFilter.processNoiseFilter(noise_pos.x, noiseFilter,
-                            nd.Offset.x + Lygia.random((float) nd.Seed) * 100, useUnityNoise);
+                            nd.Offset.x + Lygia.random(nd.Seed) * 100, useUnityNoise);
                         break;
 
                     case 2:
                         n = ProcessNoiseFilter.processNoiseFilter(noise_pos.xy, noiseFilter,
-                            nd.Offset.xy + Lygia.random2((float) nd.Seed) * 100, useUnityNoise);
+                            nd.Offset.xy + Lygia.random2(nd.Seed) * 100, useUnityNoise);
                         break;
 
                     case 3:
                         n = ProcessNoiseFilter.processNoiseFilter(noise_pos, noiseFilter,
-                            nd.Offset.xyz + Lygia.random3((float) nd.Seed) * 100, useUnityNoise);
+                            nd.Offset.xyz + Lygia.random3(nd.Seed) * 100, useUnityNoise);
                         break;
 
                     case 4:
                         n = ProcessNoiseFilter.processNoiseFilter(new float4(noise_pos, 0), noiseFilter,
-                            nd.Offset + Lygia.random4((float) nd.Seed) * 100, useUnityNoise);
+                            nd.Offset + Lygia.random4(nd.Seed) * 100, useUnityNoise);
                         break;
 
                     default:
@@ -219,22 +219,22 @@ public static class ProcessNoiseData
             {
                 case 1:
                     n = ProcessNoiseFilter.processNoiseFilter(noise_pos.x, noiseFilter,
-                        nd.Offset.x + Lygia.random((float) nd.Seed) * 100, useUnityNoise);
+                        nd.Offset.x + Lygia.random(nd.Seed) * 100, useUnityNoise);
                     break;
 
                 case 2:
                     n = ProcessNoiseFilter.processNoiseFilter(noise_pos.xy, noiseFilter,
-                        nd.Offset.xy + Lygia.random2((float) nd.Seed) * 100, useUnityNoise);
+                        nd.Offset.xy + Lygia.random2(nd.Seed) * 100, useUnityNoise);
                     break;
 
                 case 3:
                     n = ProcessNoiseFilter.processNoiseFilter(noise_pos, noiseFilter,
-                        nd.Offset.xyz + Lygia.random3((float) nd.Seed) * 100, useUnityNoise);
+                        nd.Offset.xyz + Lygia.random3(nd.Seed) * 100, useUnityNoise);
                     break;
 
                 case 4:
                     n = ProcessNoiseFilter.processNoiseFilter(new float4(noise_pos, 0), noiseFilter,
-                        nd.Offset + Lygia.random4((float) nd.Seed) * 100, useUnityNoise);
+                        nd.Offset + Lygia.random4(nd.Seed) * 100, useUnityNoise);
                     break;
 
                 default:
