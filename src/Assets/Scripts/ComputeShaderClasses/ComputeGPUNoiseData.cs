@@ -13,7 +13,6 @@ public class ComputeGPUNoiseData : ComputeGPUNoiseBase
     public ComputeGPUNoiseData(NoiseDataContainer ndc, bool optimized = true)
         : base("ComputeShaders/ComputeNoiseOpt", ndc, optimized)
     {
-        Resources.Load<ComputeShader>("ComputeShaders/ComputeNoiseOpt");
         _dimToKernelMap = new Dictionary<uint, int>
         {
             {1, _computeNoiseShader.FindKernel("ComputeNoiseData1D") },

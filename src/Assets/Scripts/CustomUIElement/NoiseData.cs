@@ -573,18 +573,6 @@ public partial class NoiseData : VisualElement, IToggleablePanel
         _isDirty = false;
         _title.text = "Noise Data: " + NoiseName;
         
-        var noiseFilters = new List<NoiseFilterS>();
-        var domainWarpFilters = new List<NoiseFilterS>();
-        foreach (var noiseLayer in NoiseFilters)
-        {
-            noiseFilters.Add(noiseLayer.GetNoiseFilterStruct());
-        }
-        
-        foreach (var noiseLayer in DWFilters)
-        {
-            domainWarpFilters.Add(noiseLayer.GetNoiseFilterStruct());
-        }
-        
         var ndc = GetNoiseDataStructs();
         SaveLoadSystem.SaveNoiseData(NoiseName, ndc);
     }

@@ -23,9 +23,6 @@ public partial class NoiseLoader : VisualElement, IToggleablePanel
 
     public NoiseLoader()
     {
-        
-        _noiseGetters = new HashSet<INoiseGetter>();
-
         // apply Uss
         AddToClassList("center-screen");
 
