@@ -24,8 +24,8 @@ public abstract class ComputeGPUNoiseBase : ComputeNoiseBase
 
     public override void Compute()
     {
-        int tcount = Mathf.CeilToInt(ResultsBuffer.count / 512f);
-        _computeNoiseShader.Dispatch(_kernelIndex, tcount, 1, 1);
+        int threadGroupCount = Mathf.CeilToInt(ResultsBuffer.count / 512f);
+        _computeNoiseShader.Dispatch(_kernelIndex, threadGroupCount, 1, 1);
     }
 
     public override float[] GetResult()

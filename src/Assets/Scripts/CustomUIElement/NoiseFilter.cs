@@ -187,17 +187,17 @@ public partial class NoiseFilter : VisualElement
         _fbmContainer.Add(octaves);
 
         Slider persistance = new("Persistence", 0, 1) { value = Persistance, showInputField = true };
-        persistance.RegisterValueChangedCallback((Evt) =>
+        persistance.RegisterValueChangedCallback((evt) =>
         {
-            Persistance = Evt.newValue;
+            Persistance = evt.newValue;
             NoiseData.MarkDirty();
         });
         _fbmContainer.Add(persistance);
 
         Slider lacunarity = new("Lacunarity", 0.01f, 100) { value = Lacunarity, showInputField = true };
-        lacunarity.RegisterValueChangedCallback((Evt) =>
+        lacunarity.RegisterValueChangedCallback((evt) =>
         {
-            Lacunarity = Evt.newValue;
+            Lacunarity = evt.newValue;
             NoiseData.MarkDirty();
         });
         _fbmContainer.Add(lacunarity);

@@ -45,7 +45,7 @@ public partial class BenchmarkUI : VisualElement, INoiseGetter, IToggleablePanel
 
   private bool _smallBenchmark;
   private bool _computeOnce;
-  private bool _bing = true;
+  private bool _shadeNextResult = true;
   private EnumField _computeModeField;
   private int _currentBenchSetting;
 
@@ -232,15 +232,15 @@ public partial class BenchmarkUI : VisualElement, INoiseGetter, IToggleablePanel
     Add(content);
 
 
-    // --QUICK BENCHSEND-- \\
+    // --SHORT BENCHMARK-- \\
 
     var shortBenchmarkFoldout = new Foldout { text = "Short benchmark" };
 
     // Container to store both buttons
-    var benchBtnHorizont = new VisualElement();
-    benchBtnHorizont.AddToClassList("grow");
-    benchBtnHorizont.AddToClassList("horizontal");
-    shortBenchmarkFoldout.Add(benchBtnHorizont);
+    var benchButtonsRow = new VisualElement();
+    benchButtonsRow.AddToClassList("grow");
+    benchButtonsRow.AddToClassList("horizontal");
+    shortBenchmarkFoldout.Add(benchButtonsRow);
 
     content.Add(shortBenchmarkFoldout);
 
@@ -253,7 +253,7 @@ public partial class BenchmarkUI : VisualElement, INoiseGetter, IToggleablePanel
       StartBenchmark();
     }) { text = $"Start Small Benchmark ({_benchmarkTimeSlider.value}s)" };
     _btnSmallBench.AddToClassList("grow");
-    benchBtnHorizont.Add(_btnSmallBench);
+    benchButtonsRow.Add(_btnSmallBench);
 
     // "Single" BenchRun
     var btnSingleBench = new Button(() =>
@@ -264,9 +264,9 @@ public partial class BenchmarkUI : VisualElement, INoiseGetter, IToggleablePanel
     }) { text = "Compute Once" };
 
     btnSingleBench.AddToClassList("grow");
-    benchBtnHorizont.Add(btnSingleBench);
+    benchButtonsRow.Add(btnSingleBench);
 
-    // --BIG TIED BENCH-- \\
+    // --LONG BENCHMARK-- \\
     {
       var longBenchFoldout = new Foldout { text = "Long benchmark settings" };
 
@@ -484,8 +484,8 @@ public partial class BenchmarkUI : VisualElement, INoiseGetter, IToggleablePanel
   private Label WriteBenchmarkResultsToLabel(float avg)
   {
     Label resultsLabel = new Label();
-    if (_bing) { resultsLabel.AddToClassList("bit-darker"); }
-    _bing = !_bing;
+    if (_shadeNextResult) { resultsLabel.AddToClassList("bit-darker"); }
+    _shadeNextResult = !_shadeNextResult;
     resultsLabel.text += GetBenchmarkName() + "\n";
     resultsLabel.text += $"Dimensions = {_noiseData.Dimensions}D; Resolution = {_noiseData.Resolution.x}\n";
     resultsLabel.text += $"Number of renders = {_benchNumCalculations}\n";

@@ -40,8 +40,8 @@ public partial class NoiseLoader : VisualElement, IToggleablePanel
         _noiseList.Add(ldElement);
 
         // fetch a list of deserialized noisedatas (sorted alphabetically)
-        var sord = new SortedSet<string>(UIManager.Instance.Noises.Keys);
-        foreach (var noiseName in sord)
+        var sortedNames = new SortedSet<string>(UIManager.Instance.Noises.Keys);
+        foreach (var noiseName in sortedNames)
         {
             var element = BuildNoiseButton(UIManager.Instance.Noises[noiseName]);
             _noiseList.Add(element);
